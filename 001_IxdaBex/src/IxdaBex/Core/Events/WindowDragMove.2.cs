@@ -1,0 +1,12 @@
+using Prism.Events;
+
+namespace IxdaBex.Core.Events
+{
+    /// <summary>
+    /// The bool payload's meaning is set by publishers and subscribers alike.
+    /// </summary>
+    public class WindowDragMove : PubSubEvent<bool>
+    {
+
+    }
+}

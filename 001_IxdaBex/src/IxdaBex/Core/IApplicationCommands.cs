@@ -1,0 +1,15 @@
+/*
+ * Contract exposing the four shared composite commands as read-only properties for injection.
+ */
+using Prism.Commands;
+
+namespace IxdaBex.Core
+{
+    public interface IApplicationCommands
+    {
+        CompositeCommand LoadCommand { get; }
+        CompositeCommand DefaultCommand { get; }
+        CompositeCommand ApplyCommand { get; }
+        CompositeCommand SaveCommand { get; }
+    }
+}
