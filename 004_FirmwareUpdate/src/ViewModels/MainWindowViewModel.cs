@@ -1,5 +1,5 @@
-using ELeetXLib.Hardware.MCU;
-using ELeetXLib.Models;
+using W999Lib.Hardware.MCU;
+using W999Lib.Models;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -6,6 +6,9 @@ using Prism.Events;
 
 namespace IxdaBex.Core
 {
+    /// <summary>
+    /// Static settings shared across the process; there is no instance state here.
+    /// </summary>
     public class AppProperties
     {
         /// <summary>
@@ -18,6 +21,9 @@ namespace IxdaBex.Core
         /// </summary>
         public static bool IsStartWithOS { get; set; }
 
+        /// <summary>
+        /// Stays null until assigned at startup; readers must handle that case.
+        /// </summary>
         public static IEventAggregator MainIEventAggregator { get; set; }
 
         public static bool IsAppRunAlready { get; set; }

@@ -11,6 +11,8 @@ namespace IxdaBex.Core
         /// <summary>
         /// Passing true makes the composite watch IActiveAware children, so such a child is counted
         /// and executed only while its IsActive is true.
+        /// Passing true makes the composite track IsActive, so only active child commands gate
+        /// CanExecute and run on Execute.
         /// </summary>
         private CompositeCommand _loadCommand = new CompositeCommand(true);
         private CompositeCommand _defaultCommand = new CompositeCommand(true);

@@ -5,6 +5,10 @@ using Prism.Commands;
 
 namespace IxdaBex.Core
 {
+    /// <summary>
+    /// Lets modules register child commands on shared composites without depending on the concrete
+    /// class.
+    /// </summary>
     public interface IApplicationCommands
     {
         CompositeCommand LoadCommand { get; }

@@ -5,6 +5,9 @@ using Prism.Events;
 
 namespace IxdaBex.Core.Events
 {
+    /// <summary>
+    /// Payload is an untyped object, so subscribers must cast it to the agreed type.
+    /// </summary>
     public class DeleteSettingsFile : PubSubEvent<object>
     {
     }

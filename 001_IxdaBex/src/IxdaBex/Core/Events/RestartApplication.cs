@@ -5,6 +5,9 @@ using Prism.Events;
 
 namespace IxdaBex.Core.Events
 {
+    /// <summary>
+    /// Payload-free signal, so subscribers get no detail about the request.
+    /// </summary>
     public class RestartApplication : PubSubEvent
     {
     }

@@ -5,6 +5,9 @@ using Prism.Events;
 
 namespace IxdaBex.Core.Events
 {
+    /// <summary>
+    /// Carries the new start-with-OS flag, which mirrors AppProperties.IsStartWithOS.
+    /// </summary>
     public class StartWithOS_Changed : PubSubEvent<bool>
     {
     }

@@ -5,6 +5,9 @@ using Prism.Events;
 
 namespace IxdaBex.Core.Events
 {
+    /// <summary>
+    /// The bool payload's meaning is set by publishers and subscribers alike.
+    /// </summary>
     public class WindowDragMove : PubSubEvent<bool>
     {
     }

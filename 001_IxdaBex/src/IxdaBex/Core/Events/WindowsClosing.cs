@@ -5,6 +5,9 @@ using Prism.Events;
 
 namespace IxdaBex.Core.Events
 {
+    /// <summary>
+    /// Payload-free signal, so subscribers get no window identity or cancel option.
+    /// </summary>
     public class WindowsClosing : PubSubEvent
     {
     }

@@ -1,9 +1,0 @@
-using Prism.Events;
-
-namespace IxdaBex.Core.Events
-{
-    /// <summary>
-    /// Payload-free signal, so subscribers get no window identity or cancel option.
-    /// </summary>
-    public class WindowsClosing : PubSubEvent { }
-}

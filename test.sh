@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Builds everything and runs every test assembly under Mono with the xUnit console runner.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build ELeetX.sln -nologo -v q
+runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+shopt -s nullglob
+assemblies=(tests/*/bin/Debug/net48/*.Tests.dll)
+[ ${#assemblies[@]} -eq 0 ] && { echo "no test assembly"; exit 0; }
+MONO_IOMAP=all mono "$runner" "${assemblies[@]}" -noappdomain
