@@ -2,6 +2,7 @@
 # Builds everything and runs every test assembly under Mono with the xUnit console runner.
 set -euo pipefail
 cd "$(dirname "$0")"
+gcc -shared -fPIC -O2 -o stubs/WinRing0/libWinRing0x64.so stubs/WinRing0/winring0.c
 dotnet build ELeetX.sln -nologo -v q
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 shopt -s nullglob
