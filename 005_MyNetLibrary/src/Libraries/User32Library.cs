@@ -7,6 +7,7 @@ namespace MyNetLibrary.Libraries
     {
         WM_QUIT = 0x12,
         WM_COMMAND = 0x0111,
+        WM_HOTKEY = 0x0312,
     }
 
     public static class User32Library
@@ -26,5 +27,11 @@ namespace MyNetLibrary.Libraries
 
         [DllImport("user32.dll")]
         public static extern bool PostMessage(IntPtr hWnd, uint Msg, int wParam, IntPtr lParam);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool UnregisterHotKey(IntPtr hWnd, int id);
     }
 }
