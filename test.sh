@@ -8,4 +8,6 @@ runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.
 shopt -s nullglob
 assemblies=(tests/*/bin/Debug/net48/*.Tests.dll)
 [ ${#assemblies[@]} -eq 0 ] && { echo "no test assembly"; exit 0; }
+# The module keeps its profiles and settings in the user's data folder: a fresh one for the tests.
+export XDG_CONFIG_HOME=$(mktemp -d)
 MONO_IOMAP=all mono "$runner" "${assemblies[@]}" -noappdomain
