@@ -55,16 +55,28 @@ namespace Prism.Modularity
                 {
                     foreach (string file in Directory.GetFiles(path, "*.dll"))
                     {
-                        Type[] types;
-                        try { types = Assembly.LoadFrom(file).GetTypes(); }
+                        Assembly assembly;
+                        try { assembly = Assembly.LoadFrom(file); }
                         catch (BadImageFormatException) { continue; }
-                        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                        foreach (Type type in types.Where(t => typeof(IModule).IsAssignableFrom(t) && !t.IsAbstract))
+                        foreach (Type type in ModuleTypes(assembly))
                             AddModule(type);
                     }
                 }
                 return Items;
             }
+        }
+
+        /// <summary>The IModule classes of the assembly; types that cannot load (WPF types under Mono) are passed over.</summary>
+        static IEnumerable<Type> ModuleTypes(Assembly assembly)
+        {
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            return types.Where(t =>
+            {
+                try { return typeof(IModule).IsAssignableFrom(t) && !t.IsAbstract; }
+                catch (TypeLoadException) { return false; }
+            });
         }
     }
 }
