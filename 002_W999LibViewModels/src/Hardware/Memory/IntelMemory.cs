@@ -84,39 +84,26 @@ namespace W999Lib.Hardware.Memory
             };
         }
 
+        /// <summary>Where each timing stands in a channel's bank: register offset, shift and mask.</summary>
+        static readonly Dictionary<PropertyName, (uint offset, int shift, uint mask)> Timings = new Dictionary<PropertyName, (uint, int, uint)>
+        {
+            { PropertyName.MemoryTRP, (0x00, 0, 0x3F) },
+            { PropertyName.MemoryTRAS, (0x00, 8, 0xFF) },
+            { PropertyName.MemoryTRCD, (0x04, 0, 0x3F) },
+            { PropertyName.MemoryTRFC, (0x04, 8, 0x3FF) },
+            { PropertyName.MemoryTCL, (0x70, 0, 0x3F) },
+            { PropertyName.CommandRate, (0x88, 24, 0x1) },
+        };
+
         bool getTiming(uint channel, PropertyName property, out uint value)
         {
             value = 0;
-            ulong bank = 0x4000 + 0x400 * (ulong)channel;
-            uint register;
-            switch (property)
-            {
-                case PropertyName.MemoryTRP:
-                    if (!read(bank, out register)) return false;
-                    value = register & 0x3F;
-                    return true;
-                case PropertyName.MemoryTRAS:
-                    if (!read(bank, out register)) return false;
-                    value = (register >> 8) & 0xFF;
-                    return true;
-                case PropertyName.MemoryTRCD:
-                    if (!read(bank + 0x04, out register)) return false;
-                    value = register & 0x3F;
-                    return true;
-                case PropertyName.MemoryTRFC:
-                    if (!read(bank + 0x04, out register)) return false;
-                    value = (register >> 8) & 0x3FF;
-                    return true;
-                case PropertyName.MemoryTCL:
-                    if (!read(bank + 0x70, out register)) return false;
-                    value = register & 0x3F;
-                    return true;
-                case PropertyName.CommandRate:
-                    if (!read(bank + 0x88, out register)) return false;
-                    value = (register >> 24 & 1) + 1;
-                    return true;
-            }
-            return false;
+            if (!Timings.TryGetValue(property, out var timing) || !read(0x4000 + 0x400 * (ulong)channel + timing.offset, out uint register))
+                return false;
+            value = (register >> timing.shift) & timing.mask;
+            if (property == PropertyName.CommandRate)
+                value++;
+            return true;
         }
 
         public bool GetTimingProperty(uint channel, PropertyName property, out string name, out string info)
