@@ -227,8 +227,8 @@ namespace ELeetX.Tests
                 try
                 {
                     process.StandardOutput.ReadLine(); // serving
-                    Directory.CreateDirectory(AppDataFolder);
-                    File.WriteAllText(Path.Combine(AppDataFolder, "Update.txt"), $"UpdateUrl=http://localhost:{port}/W999/version\n");
+                    Directory.CreateDirectory(AppData.Folder);
+                    File.WriteAllText(AppData.PathOf("Update.txt"), $"UpdateUrl=http://localhost:{port}/W999/version\n");
                     var vm = new SetupViewModel(null);
                     var states = new List<bool>();
                     vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.IsCheckNowEnable)) states.Add(vm.IsCheckNowEnable); };
@@ -249,8 +249,6 @@ namespace ELeetX.Tests
                 }
             }
         }
-
-        static string AppDataFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JALNOVEX", "ELEET X1");
 
         static int freePort()
         {

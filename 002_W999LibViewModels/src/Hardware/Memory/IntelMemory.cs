@@ -32,6 +32,9 @@ namespace W999Lib.Hardware.Memory
             return _mchbar != 0 && Ring0.ReadMemory(_mchbar + offset, out value);
         }
 
+        /// <summary>The GB installed in a channel; 0 when it is empty or cannot be read.</summary>
+        uint channelSize(uint channel) => read(0x5004 + 4 * channel, out uint dimm) ? dimm & 0x3F : 0;
+
         /// <summary>Installed memory in bytes, summed over the channels.</summary>
         public ulong Size
         {
@@ -39,8 +42,7 @@ namespace W999Lib.Hardware.Memory
             {
                 ulong size = 0;
                 for (uint channel = 0; channel < Channels; channel++)
-                    if (read(0x5004 + 4 * channel, out uint dimm))
-                        size += (ulong)(dimm & 0x3F) << 30;
+                    size += (ulong)channelSize(channel) << 30;
                 return size;
             }
         }
@@ -63,7 +65,7 @@ namespace W999Lib.Hardware.Memory
                 case PropertyName.FirstChannelNumber:
                     for (uint channel = 0; channel < Channels; channel++)
                     {
-                        if (read(0x5004 + 4 * channel, out uint dimm) && (dimm & 0x3F) != 0)
+                        if (channelSize(channel) != 0)
                         {
                             value = channel;
                             return true;
