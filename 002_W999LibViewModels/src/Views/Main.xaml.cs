@@ -11,12 +11,12 @@ namespace W999Lib.Views
     {
         public Main()
         {
-            InitializeComponent();
             DataContextChanged += (s, e) =>
             {
                 if (e.NewValue is MainViewModel vm)
                     vm.SetupRequest.Raised += onSetupRequest;
             };
+            InitializeComponent();
         }
 
         /// <summary>
