@@ -66,6 +66,14 @@ namespace ELeetX.Tests
         }
 
         [Fact]
+        public void CloseFindsELeetXInFirmwareUpdatesFolder()
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(typeof(FirmwareUpdateTests).Assembly.Location),
+                "..", "..", "..", "..", "..", "003_IxdaBex", "bin", "Debug", "net48");
+            Assert.True(File.Exists(Path.Combine(folder, "FirmwareUpdate.exe")) && File.Exists(Path.Combine(folder, "ELeetX.exe")));
+        }
+
+        [Fact]
         public void FailingMcuEndsAfterTenRetries()
         {
             string[] result = Run($"--product Z490 --fullname \"{Firmware()}\"", mcuFails: true);
