@@ -439,12 +439,15 @@ namespace W999Lib.ViewModels
             _timer.Start();
         }
         /// <summary>
+        /// Does nothing without the timer, which is null when the controller was not initialized.
         /// With both sections closed the timer is stopped, and ticks cease until an expander setter
         /// calls back here and restarts it. Otherwise the CPU monitor is read once and only the
         /// open sections are refreshed.
         /// </summary>
         private void updateInformations()
         {
+            if (_timer == null) { return; }
+
             if (!IsClockExpanded && !IsMemoryExpanded)
             {
                 _timer.Stop();
@@ -688,7 +691,7 @@ namespace W999Lib.ViewModels
         {
             if (isDragMove)
             {
-                _timer.Stop();
+                _timer?.Stop();
             }
             else
             {

@@ -17,11 +17,14 @@ namespace ELeetX.Tests
     public class FirmwareUpdateTests
     {
         /// <summary>
-        /// Builds the view model through the container as FirmwareUpdate's App does for its
+        /// With --board, works the W999 pages on the board WINRING0_STATE names instead. Otherwise
+        /// builds the view model through the container as FirmwareUpdate's App does for its
         /// window, presses Start when it is enabled and prints Message, UpdateValue and UpdateMax.
         /// </summary>
-        public static int Main()
+        public static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "--board")
+                return W999LibTests.PagesOnThisBoard();
             var unity = new UnityContainer();
             unity.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
             var vm = unity.Resolve<MainWindowViewModel>();

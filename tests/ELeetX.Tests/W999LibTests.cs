@@ -57,6 +57,42 @@ namespace ELeetX.Tests
             Assert.Equal("VEN_8086&DEV_0685", published.HardwareId);
         }
 
+        /// <summary>
+        /// Run as a program on the board that WINRING0_STATE names (see FirmwareUpdateTests.Main):
+        /// builds the overclocking page, presses Default and loads a profile.
+        /// </summary>
+        public static int PagesOnThisBoard()
+        {
+            ELeetXCtrl.Instance.InitializeAsync(null).Wait();
+            var ea = new EventAggregator();
+            var commands = new ApplicationCommands();
+            var overClocking = new OverClockingViewModel(ea, commands);
+            overClocking.DefaultCommand.Execute();
+            ea.GetEvent<W999Lib.Events.ProfileLoaded>().Publish();
+            Console.WriteLine($"{ELeetXCtrl.Instance.IsInitialized}|{overClocking.RatioItems?.Count}");
+            return 0;
+        }
+
+        static string pagesOn(string board)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{typeof(W999LibTests).Assembly.Location}\" --board") {
+                UseShellExecute = false, RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["WINRING0_STATE"] = board;
+            using (Process process = Process.Start(start))
+                return process.StandardOutput.ReadToEnd().Trim();
+        }
+
+        [Fact]
+        public void PagesWorkWithoutTheBoardOrItsCurrentRatios()
+        {
+            Assert.Equal("False|", pagesOn(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")));
+            string board = Path.GetTempFileName();
+            File.WriteAllLines(board, File.ReadLines(Path.Combine(Path.GetDirectoryName(typeof(W999LibTests).Assembly.Location),
+                "winring0-board.txt")).Where(line => !line.StartsWith("msr 0x1AD")));
+            Assert.Equal("True|11", pagesOn(board));
+        }
+
         [Fact]
         public void OverClockingAppliesRatiosAndVoltagesAndDefaultRestoresThem()
         {

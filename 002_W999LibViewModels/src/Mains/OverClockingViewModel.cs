@@ -154,8 +154,8 @@ namespace W999Lib.ViewModels.Mains
             int min = Math.Min(_cpu.CoreRatioRange[0], _cpu.MeshRatioRange[0]);
             int max = Math.Max(_cpu.CoreRatioRange[1], _cpu.MeshRatioRange[1]);
 
-            if (_cpu.GetCoreRatios(out List<int> coretRatios, ValueType.Current))
-                _coreRatios = coretRatios;
+            // A failed read leaves whatever the call wrote, as in updateCurrentRatios.
+            _cpu.GetCoreRatios(out _coreRatios, ValueType.Current);
 
             RatioItemVM item;
             for (int i = 0; i < _cpu.CoreCount; i++)
@@ -627,18 +627,27 @@ namespace W999Lib.ViewModels.Mains
         /// </summary>
         void voltageItemsToValues()
         {
+            if (VoltageItems == null)
+                return;
+
             for (int i = 0; i < VoltageItems.Count; i++)
                 VoltageItems[i].UiToCtrl();
         }
 
         void valuesToVoltageItems(bool isDefault = false)
         {
+            if (VoltageItems == null)
+                return;
+
             for (int i = 0; i < VoltageItems.Count; i++)
                 VoltageItems[i].UpdateUI(isDefault);
         }
 
         void applyVoltage()
         {
+            if (_voltageCtrls == null)
+                return;
+
             for (int i = 0; i < _voltageCtrls.Count; i++)
                 _voltageCtrls[i].Apply();
         }
