@@ -102,7 +102,7 @@ namespace FirmwareUpdate.ViewModels
           break;
         } else {
           UpdateValue = retry * 10;
-          Thread.Sleep(500);
+          await System.Threading.Tasks.Task.Delay(500);
         }
       }
       if (_success) {
@@ -147,6 +147,9 @@ namespace FirmwareUpdate.ViewModels
         switch (arguments["product"]) {
           case "Z490":
             _product = Product.MB_Z490;
+            break;
+          default:
+            _product = Product.UNKNOWN;
             break;
         }
         if (arguments.ContainsKey("fullname")) {
