@@ -115,7 +115,8 @@ namespace MyNetLibrary.JALNOVEX_Utility
 
                 // Blocks until the started program's message loop is idle, so a following
                 // FindWindow can see its window.
-                Process.Start(startInfo).WaitForInputIdle();
+                using (Process process = Process.Start(startInfo))
+                    process.WaitForInputIdle();
             }
             else
             {
