@@ -87,10 +87,16 @@ namespace ELeetX.Tests
         public void PagesWorkWithoutTheBoardOrItsCurrentRatios()
         {
             Assert.Equal("False|", pagesOn(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")));
+            Assert.Equal("True|11", pagesOn(boardWithout("msr 0x1AD"))); // the core ratios
+            Assert.Equal("True|10", pagesOn(boardWithout("msr 0x620"))); // the mesh ratio: no mesh row
+        }
+
+        static string boardWithout(string line)
+        {
             string board = Path.GetTempFileName();
             File.WriteAllLines(board, File.ReadLines(Path.Combine(Path.GetDirectoryName(typeof(W999LibTests).Assembly.Location),
-                "winring0-board.txt")).Where(line => !line.StartsWith("msr 0x1AD")));
-            Assert.Equal("True|11", pagesOn(board));
+                "winring0-board.txt")).Where(l => !l.StartsWith(line)));
+            return board;
         }
 
         [Fact]

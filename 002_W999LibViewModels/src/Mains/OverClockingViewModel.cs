@@ -547,7 +547,8 @@ namespace W999Lib.ViewModels.Mains
                     _ratios[i].Ratio = coredRatios[i];
             }
 
-            if (_cpu.GetMeshRatio(out int meshRatio, valueType))
+            // Only when the mesh row was built.
+            if (_ratios.Count > _cpu.CoreCount && _cpu.GetMeshRatio(out int meshRatio, valueType))
                 _ratios[_cpu.CoreCount].Ratio = meshRatio;
         }
 
