@@ -40,12 +40,13 @@ namespace ELeetX.Tests
             return 0;
         }
 
-        static string[] Run(string arguments, bool mcuFails = false)
+        /// <summary>Runs this assembly as a program, with one variable of the WinRing0 stand-in set if named.</summary>
+        internal static string[] Run(string arguments, string variable = null, string value = "1")
         {
             var start = new ProcessStartInfo("mono", $"\"{typeof(FirmwareUpdateTests).Assembly.Location}\" {arguments}") {
                 UseShellExecute = false, RedirectStandardOutput = true,
             };
-            if (mcuFails) start.EnvironmentVariables["WINRING0_MCU_FAIL"] = "1";
+            if (variable != null) start.EnvironmentVariables[variable] = value;
             using (Process process = Process.Start(start)) {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
@@ -79,7 +80,7 @@ namespace ELeetX.Tests
         [Fact]
         public void FailingMcuEndsAfterTenRetries()
         {
-            string[] result = Run($"--product Z490 --fullname \"{Firmware()}\"", mcuFails: true);
+            string[] result = Run($"--product Z490 --fullname \"{Firmware()}\"", "WINRING0_MCU_FAIL");
             Assert.Equal("Firmware update failed.", result[0]);
             Assert.Equal("90", result[1]);
         }

@@ -73,23 +73,15 @@ namespace ELeetX.Tests
             return 0;
         }
 
-        static string pagesOn(string board)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{typeof(W999LibTests).Assembly.Location}\" --board") {
-                UseShellExecute = false, RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["WINRING0_STATE"] = board;
-            using (Process process = Process.Start(start))
-                return process.StandardOutput.ReadToEnd().Trim();
-        }
-
         [Fact]
         public void PagesWorkWithoutTheBoardOrItsCurrentRatios()
         {
-            Assert.Equal("False|", pagesOn(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")));
-            Assert.Equal("True|11", pagesOn(boardWithout("msr 0x1AD"))); // the core ratios
-            Assert.Equal("True|10", pagesOn(boardWithout("msr 0x620"))); // the mesh ratio: no mesh row
+            Assert.Equal(new[] { "False", "" }, pagesOn(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")));
+            Assert.Equal(new[] { "True", "11" }, pagesOn(boardWithout("msr 0x1AD"))); // the core ratios
+            Assert.Equal(new[] { "True", "10" }, pagesOn(boardWithout("msr 0x620"))); // the mesh ratio: no mesh row
         }
+
+        static string[] pagesOn(string board) => FirmwareUpdateTests.Run("--board", "WINRING0_STATE", board);
 
         static string boardWithout(string line)
         {
