@@ -41,7 +41,7 @@ namespace ELeetX.Tests
         }
 
         /// <summary>Runs this assembly as a program, with one variable of the WinRing0 stand-in set if named.</summary>
-        internal static string[] Run(string arguments, string variable = null, string value = "1")
+        internal static string[] Run(string arguments, string variable = null, string value = null)
         {
             var start = new ProcessStartInfo("mono", $"\"{typeof(FirmwareUpdateTests).Assembly.Location}\" {arguments}") {
                 UseShellExecute = false, RedirectStandardOutput = true,
@@ -80,7 +80,7 @@ namespace ELeetX.Tests
         [Fact]
         public void FailingMcuEndsAfterTenRetries()
         {
-            string[] result = Run($"--product Z490 --fullname \"{Firmware()}\"", "WINRING0_MCU_FAIL");
+            string[] result = Run($"--product Z490 --fullname \"{Firmware()}\"", "WINRING0_MCU_FAIL", "1");
             Assert.Equal("Firmware update failed.", result[0]);
             Assert.Equal("90", result[1]);
         }
