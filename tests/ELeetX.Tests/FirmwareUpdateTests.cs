@@ -73,7 +73,7 @@ namespace ELeetX.Tests
         public void CloseFindsELeetXInFirmwareUpdatesFolder()
         {
             string folder = Path.Combine(Path.GetDirectoryName(typeof(FirmwareUpdateTests).Assembly.Location),
-                "..", "..", "..", "..", "..", "003_IxdaBex", "bin", "Debug", "net48");
+                "..", "..", "..", "..", "..", "ELeetX", "bin", "Debug", "net48");
             Assert.True(File.Exists(Path.Combine(folder, "FirmwareUpdate.exe")) && File.Exists(Path.Combine(folder, "ELeetX.exe")));
         }
 

@@ -19,7 +19,7 @@ namespace ELeetX.Tests
         {
             // ELeetX's build puts the module in its Library folder, where the shell's catalog looks.
             string library = Path.Combine(Path.GetDirectoryName(typeof(W999Module).Assembly.Location),
-                "..", "..", "..", "..", "..", "003_IxdaBex", "bin", "Debug", "net48", "Library");
+                "..", "..", "..", "..", "..", "ELeetX", "bin", "Debug", "net48", "Library");
             var catalog = new DirectoryModuleCatalog { ModulePath = library };
             Type moduleType = Assert.Single(catalog.Modules);
             var unity = new UnityContainer();
