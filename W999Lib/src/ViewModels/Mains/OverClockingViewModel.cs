@@ -285,13 +285,13 @@ namespace W999Lib.ViewModels.Mains
         }
 
         /// <summary>
-        /// Reads the model-specific register 0x64F and tests bit 8 (mask 0x100); a failed read
+        /// Reads IA_PERF_LIMIT_REASONS (MSR 0x64F) and tests bit 8 (mask 0x100); a failed read
         /// reports no limit.
         /// </summary>
         bool isCurrentLimit()
         {
             bool multiplierLimit = false;
-            if (Ring0.Rdmsr(0x64F, out uint eax, out _))
+            if (Ring0.Rdmsr((uint)MSRRegisters.IA_PERF_LIMIT_REASONS, out uint eax, out _))
                 multiplierLimit = (eax & 0x100) != 0;
             return multiplierLimit;
         }
@@ -541,10 +541,10 @@ namespace W999Lib.ViewModels.Mains
         /// </summary>
         void valuesToRatioItems(ValueType valueType = ValueType.Default)
         {
-            if (_cpu.GetCoreRatios(out List<int> coredRatios, valueType))
+            if (_cpu.GetCoreRatios(out List<int> ratios, valueType))
             {
                 for (int i = 0; i < _cpu.CoreCount; i++)
-                    _ratios[i].Ratio = coredRatios[i];
+                    _ratios[i].Ratio = ratios[i];
             }
 
             // Only when the mesh row was built.
@@ -600,7 +600,7 @@ namespace W999Lib.ViewModels.Mains
                 isMeshChanged = true;
 
             // Apply ratio
-            // Check Apply success or faile
+            // Check Apply success or failure
             bool result = false;
             if (isCoreChanged && _cpu.SetCoreRatios(_targetCoreRatios))
             {
