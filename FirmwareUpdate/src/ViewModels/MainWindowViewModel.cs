@@ -119,7 +119,7 @@ namespace FirmwareUpdate.ViewModels
       return (_product           != Product.UNKNOWN && 
               arguments.ContainsKey("fullname")  &&
               File.Exists(arguments["fullname"]) &&
-              IsStartEnable        == true);
+              IsStartEnable);
     }
 
     public DelegateCommand CmdClose { get; set; }

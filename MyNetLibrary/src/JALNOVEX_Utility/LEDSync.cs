@@ -48,7 +48,7 @@ namespace MyNetLibrary.JALNOVEX_Utility
                 {
                     // A missing key or value gives null, which Convert turns into 0, so absence
                     // reads as disabled rather than throwing.
-                    return Convert.ToUInt32(subKey?.GetValue(LED_SYNC_STATUS)) != 0 ? true : false;
+                    return Convert.ToUInt32(subKey?.GetValue(LED_SYNC_STATUS)) != 0;
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace MyNetLibrary.JALNOVEX_Utility
                     // The enum is written as its numeric value, so LCT_ICX2 with index 1 reads the
                     // value "Device(5, 1) Sync"; reordering LED_CTRL_TYPE changes every key name.
                     string key = string.Format(DEVICE_SYNC_FORMAT, Convert.ToUInt16(type), index);
-                    return Convert.ToUInt32(subKey?.GetValue(key)) != 0 ? true : false;
+                    return Convert.ToUInt32(subKey?.GetValue(key)) != 0;
                 }
             }
         }

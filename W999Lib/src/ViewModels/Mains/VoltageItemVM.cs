@@ -93,7 +93,7 @@ namespace W999Lib.ViewModels.Mains
                     // Defaults select the adaptive list; otherwise the mode comes from
                     // IsOverrideUI. Setting IsChecked swaps the list and picks an index through
                     // updateCombo before the index is set again here.
-                    IsChecked = isDefault ? true : !VolCtrl.IsOverrideUI;
+                    IsChecked = isDefault || !VolCtrl.IsOverrideUI;
                     SelectedIndex = VolCtrl.GetItemsIndex(IsChecked ? ControlMode.AdaptiveTarget : ControlMode.OverrideTarget, isDefault);
                     break;
                 case VoltageType.Offset:
@@ -166,7 +166,7 @@ namespace W999Lib.ViewModels.Mains
             IsRadioVisible = true;
             // Field assignment avoids the IsChecked setter, which would run updateCombo and raise
             // VoltageChanged during construction.
-            _isChecked = VolCtrl.IsOverride ? false : true;
+            _isChecked = !VolCtrl.IsOverride;
 
             VolCtrl.IsOverrideUI = VolCtrl.IsOverride;
             VolCtrl.VoltageUI = VoltageItems[_selectedIndex];
