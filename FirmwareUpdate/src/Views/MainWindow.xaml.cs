@@ -15,7 +15,7 @@ namespace FirmwareUpdate.Views
         /// during an update.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
-            // ----- DONT ALLOW XIT UNLESS BUTTON IS ENABLED ----- //
+            // ----- DONT ALLOW EXIT UNLESS BUTTON IS ENABLED ----- //
             if (!btnClose.IsEnabled) { e.Cancel = true; }
         }
     }

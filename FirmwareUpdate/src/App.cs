@@ -7,7 +7,7 @@ using System.Windows;
 namespace FirmwareUpdate
 {
     /// <summary>
-    /// Interaction logic for App.xaml
+    /// The firmware update program: a Prism application whose shell is MainWindow.
     /// </summary>
     public class App : Prism.Unity.PrismApplication
     {
@@ -32,11 +32,8 @@ namespace FirmwareUpdate
         /// WPF requires its UI to run on an STA thread.
         /// </summary>
         [STAThread]
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         public static void Main() {
-            FirmwareUpdate.App app = new FirmwareUpdate.App();
-            app.Run();
+            new App().Run();
         }
     }
 }
