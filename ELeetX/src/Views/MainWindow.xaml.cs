@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using System.Collections.Generic;
-using Menu = System.Windows.Forms.MenuItem;
+using MenuItem = System.Windows.Forms.MenuItem;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using System.Threading;
@@ -35,7 +35,7 @@ namespace IxdaBex.Views
 		private readonly IEventAggregator _eventAggregator;
 		private NotifyIcon _notifyIcon = new NotifyIcon();
 		private ContextMenu _contextMenu = new ContextMenu();
-		private List<Menu> _profileMenuItems = new List<Menu>();
+		private List<MenuItem> _profileMenuItems = new List<MenuItem>();
 
 		public MainWindow(IEventAggregator ea)
 		{
@@ -256,22 +256,22 @@ namespace IxdaBex.Views
 
 		private bool initialContextMenu()
 		{
-			Menu item;
-			item = new Menu("Go to JALNOVEX Website", toWebsite);
+			MenuItem item;
+			item = new MenuItem("Go to JALNOVEX Website", toWebsite);
 			this._contextMenu.MenuItems.Add(item);
 
-			item = new Menu("Exit", onExit);
+			item = new MenuItem("Exit", onExit);
 			this._contextMenu.MenuItems.Add(item);
 			return true;
 		}
 
 		private void OnProfileIndexChanged(byte index)
 		{
-			foreach (Menu parentMenu in _contextMenu.MenuItems)
+			foreach (MenuItem parentMenu in _contextMenu.MenuItems)
 			{
 				if (parentMenu.Text == "Switch to Profile")
 				{
-					foreach (Menu menu in parentMenu.MenuItems)
+					foreach (MenuItem menu in parentMenu.MenuItems)
 					{
 						// The profile index is 1-based: index 1 checks the item at Index 0.
 						menu.Checked = (menu.Index == (index - 1));
