@@ -78,8 +78,7 @@ namespace IxdaBex.ViewModels
 				string viewName = productInfo.ViewName;
 
 				NavigationParameters navigationParameters = new NavigationParameters();
-				Action onExitView = new Action(OnExitView);
-				navigationParameters.Add("ExitView", onExitView);
+				navigationParameters.Add("ExitView", new Action(OnExitView));
 				// These keys are plain strings, so the target view must read them exactly as
 				// written. "ExitView" lets the target view restore the navigation path when it
 				// leaves.

@@ -474,14 +474,11 @@ namespace W999Lib.ViewModels
 
             // The brand string comes from the first entry of the first CPUID list. For example, 8
             // cores and 16 threads show as "8 (16 Threads)".
-            var p = _cpu.CPUIDs[0][0];
-            CpuItems.Add(new InfoItemVM("Spec.", p.BrandString));
+            CpuItems.Add(new InfoItemVM("Spec.", _cpu.CPUIDs[0][0].BrandString));
 
-            string s = string.Format("{0} ({1} Threads)", _cpu.CoreCount, _cpu.ThreadCount);
-            CpuItems.Add(new InfoItemVM("Cores", s));
+            CpuItems.Add(new InfoItemVM("Cores", string.Format("{0} ({1} Threads)", _cpu.CoreCount, _cpu.ThreadCount)));
 
-            var generic = _cpu.GenericCPU;
-            CpuItems.Add(new InfoItemVM("Max TDP", generic.MaxTDP.ToString() + " W"));
+            CpuItems.Add(new InfoItemVM("Max TDP", _cpu.GenericCPU.MaxTDP.ToString() + " W"));
 
             CpuItems.Add(new InfoItemVM("TjMax", _cpu.TjMax.ToString() + " °C"));
             RaisePropertyChanged("CpuItems");
@@ -661,8 +658,7 @@ namespace W999Lib.ViewModels
                         uint mFreq;
                         _memory.GetProperty(PropertyName.MemoryFrequency, out mFreq);
                         // The raw reading is divided by 1000, so 1600000 shows as "1600.00 MHz".
-                        var clock = mFreq / 1000.0f;
-                        mon.Info = getClockInfo(clock);
+                        mon.Info = getClockInfo(mFreq / 1000.0f);
                         break;
                     default:
                         break;
